@@ -1,0 +1,7 @@
+namespace ConfigManager
+{
+    public class PluginConfig
+    {
+        public string UpdateServer { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ConfigManager
+{
+    public class VeldatixConfig
+    {
+    }
+}
