@@ -58,6 +58,7 @@ namespace UpdaterService
             Logger.Info("Stoping...");
 
             _updateServiceWorker?.Dispose();
+            _iikoMessageSendWorker?.Dispose();
         }
 
         protected override void Dispose(bool disposing)

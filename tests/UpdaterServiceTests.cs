@@ -66,10 +66,12 @@ namespace UpdaterService.Tests
             ServeFile("version", version + Environment.NewLine);
             ServeFile("PluginUpdaterService.exe", "new exe");
             using (var archive = ZipFile.Open(Path.Combine(_serverFolderPath, "PluginUpdaterService", "PluginUpdaterServicePackages.zip"), ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(archive.CreateEntry("Plugin.dll").Open()))
-                writer.Write("new dll");
-            var folderPath = Directory.CreateDirectory(Path.Combine(_rootFolderPath, "PluginUpdater")).FullName;
+                foreach (var name in new[] { "Plugin.dll", "lib/Plugin.dll" })
+                    using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
+                        writer.Write("new dll");
+            var folderPath = Directory.CreateDirectory(Path.Combine(_rootFolderPath, "PluginUpdater", "lib")).Parent.FullName;
             File.WriteAllText(Path.Combine(folderPath, "Plugin.dll"), "old dll");
+            File.WriteAllText(Path.Combine(folderPath, "lib", "Plugin.dll"), "old dll");
 
             _service.StartService();
 
@@ -77,6 +79,7 @@ namespace UpdaterService.Tests
             Assert.Contains($"WARN PluginUpdaterService version {version} installed", ReadLog());
             Assert.Equal("new exe", File.ReadAllText(Path.Combine(folderPath, "PluginUpdaterService.exe")));
             Assert.Equal("new dll", File.ReadAllText(Path.Combine(folderPath, "Plugin.dll")));
+            Assert.Equal("new dll", File.ReadAllText(Path.Combine(folderPath, "lib", "Plugin.dll")));
         }
 
         [Fact]

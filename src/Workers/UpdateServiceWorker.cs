@@ -75,7 +75,7 @@ namespace UpdaterService.Workers
                 archive.Entries
                     .Select(i => new
                     {
-                        oldFilePath = Path.Combine(PluginUpdaterFolderPath, i.Name)
+                        oldFilePath = Path.Combine(PluginUpdaterFolderPath, i.FullName)
                     })
                     .Select(i => new
                     {
