@@ -64,8 +64,8 @@ namespace UpdaterService.Workers
             {
                 try
                 {
-                    var sepotatorList = new[] { "Message: ", ", Sender: ", ", Type: ", ", ReceiveTime: ", ", ExpireTime: " };
-                    var splits = line.Split(sepotatorList, StringSplitOptions.RemoveEmptyEntries);
+                    var separators = new[] { "Message: ", ", Sender: ", ", Type: ", ", ReceiveTime: ", ", ExpireTime: " };
+                    var splits = line.Split(separators, StringSplitOptions.RemoveEmptyEntries);
                     var matches = new Regex(Pattern, RegexOptions.IgnoreCase).Match(splits[0]);
 
                     return new Message()
