@@ -73,21 +73,10 @@ namespace UpdaterService.Workers
             using (var archive = ZipFile.OpenRead(PluginUpdaterZipPath))
             {
                 archive.Entries
-                    .Select(i => new
-                    {
-                        oldFilePath = Path.Combine(PluginUpdaterFolderPath, i.FullName)
-                    })
-                    .Select(i => new
-                    {
-                        isExist = File.Exists(i.oldFilePath),
-                        oldFilePath = i.oldFilePath
-                    })
-                    .Where(i => i.isExist)
+                    .Select(i => Path.Combine(PluginUpdaterFolderPath, i.FullName))
+                    .Where(oldFilePath => File.Exists(oldFilePath))
                     .ToList()
-                    .ForEach(i =>
-                    {
-                        File.Delete(i.oldFilePath);
-                    });
+                    .ForEach(oldFilePath => File.Delete(oldFilePath));
             }
 
             ZipFile.ExtractToDirectory(PluginUpdaterZipPath, PluginUpdaterFolderPath);
